@@ -5,6 +5,7 @@ using Torritix.DordeTor.Client.Plugin.Scheduler.DataStore;
 using Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule;
 using Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.EventTrigger;
 using Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.PeriodicTrigger;
+using Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.TimeTrigger;
 using Torritix.DordeTor.Client.Plugin.Scheduler.Rules.SecondaryTriggerRule;
 using Torritix.DordeTor.Client.SecurityHelper;
 using Torritix.DordeTor.Client.ServiceRegistry;

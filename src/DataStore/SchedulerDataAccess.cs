@@ -129,7 +129,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.DataStore
                 {
                     // A new row starts with LastTriggerTime and NextTriggerTime at 0 since they
                     // are not set here.
-                    PrimaryTrigger newTriggerType = new Scheduler.DataStore.PrimaryTrigger() { EventName = eventName, PrimaryTriggercondition = registerRequest.PrimaryTriggerCondition.ToString(), TimeIntervalInMinutes = registerRequest.TimeIntervalInMinutes, TimeOfTheDay = registerRequest.TimeOfTheDay.ToUnixTimeStamp(), EventSource = registerRequest.EventSource, EventId = registerRequest.EventId, ExpiryHours = expiryHours, ModifiedTime = DateTime.Now.ToUnixTimeStamp(), LowerRandomNumberInDay = registerRequest.LowerRandomNumberInDay, UpperRandomNumberInDay = registerRequest.UpperRandomNumberInDay, DayOfWeek = registerRequest.DayOfWeek.ToString(), DayOfMonth = registerRequest.DayOfMonth, };
+                    PrimaryTrigger newTriggerType = new PrimaryTrigger() { EventName = eventName, PrimaryTriggercondition = registerRequest.PrimaryTriggerCondition.ToString(), TimeIntervalInMinutes = registerRequest.TimeIntervalInMinutes, TimeOfTheDay = registerRequest.TimeOfTheDay.ToUnixTimeStamp(), EventSource = registerRequest.EventSource, EventId = registerRequest.EventId, ExpiryHours = expiryHours, ModifiedTime = DateTime.Now.ToUnixTimeStamp(), LowerRandomNumberInDay = registerRequest.LowerRandomNumberInDay, UpperRandomNumberInDay = registerRequest.UpperRandomNumberInDay, DayOfWeek = registerRequest.DayOfWeek.ToString(), DayOfMonth = registerRequest.DayOfMonth, };
                     if (registerRequest.SecondaryTriggerConditions != null)
                     {
                         newTriggerType.SecondaryTrigger = [];
