@@ -8,6 +8,7 @@ using Torritix.Client.Framework.Interfaces;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.DomainModel;
 using Torritix.DordeTor.Client.Plugin.Scheduler.DataStore;
+using Torritix.DordeTor.Client.Utilities;
 using Xunit;
 
 namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
@@ -41,6 +42,13 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
 
         public static PrimaryTrigger Stored(string eventName) =>
             Resolve<ISchedulerDataAccess>().GetScheduleTriggerCriteria().FirstOrDefault(x => x.EventName == eventName);
+
+        public static void SetNextTriggerTime(string eventName, DateTime nextTriggerTime)
+        {
+            var trigger = Stored(eventName);
+            trigger.NextTriggerTime = nextTriggerTime.ToUnixTimeStamp();
+            Assert.True(Resolve<ISchedulerDataAccess>().UpdateNextTriggerTime(trigger));
+        }
 
         public static bool Register(string eventName, SchedulerConfiguration request, decimal expiryHours = 0) =>
             Scheduler.RegisterOrUpdateAsync(request, eventName, expiryHours).Result;
