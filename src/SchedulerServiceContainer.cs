@@ -140,8 +140,8 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
                     _serviceRegistryCollections.AddSingleton<IPrimaryEventTrigger, RunOnEventTriggeredRule>();
                     _serviceRegistryCollections.AddSingleton<IPrimaryEventTrigger, RunOnNetworkConnectedRule>();
                     _serviceRegistryCollections.AddSingleton<IPrimaryEventTrigger, RunOnNetworkStatusChangeRule>();
-                    _serviceRegistryCollections.AddSingleton<IPrimaryEventTrigger, RunOnSessionChangeRule>();
-                    _serviceRegistryCollections.AddSingleton<IPrimaryEventTrigger, RunWhenSystemUnlockedRule>();
+                    _serviceRegistryCollections.AddSingleton<IPrimaryEventTrigger, OnSessionChangeRule>();
+                    _serviceRegistryCollections.AddSingleton<IPrimaryEventTrigger, OnSystemUnlockRule>();
 
                     _serviceRegistryCollections.AddSingleton<ISecondaryTrigger, RunWhenNoValidAlertsRule>();
                     _serviceRegistryCollections.AddSingleton<ISecondaryTrigger, RunWhenSystemIsIdleRule>();

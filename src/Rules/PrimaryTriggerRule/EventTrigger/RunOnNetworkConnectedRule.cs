@@ -58,6 +58,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
             _networkConnectionChecker.StartListeningNetworkStatus(true);
             // Both network rules share the checker's event; the true argument is the only
             // difference from RunOnNetworkStatusChangeRule.
+            _networkConnectionChecker.OnNetworkStausChanged -= NetworkStausChangedHandler;
             _networkConnectionChecker.OnNetworkStausChanged += NetworkStausChangedHandler;
         }
 

@@ -57,6 +57,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
             _networkConnectionChecker.StartListeningNetworkStatus(false);
             // Passing false here, unlike RunOnNetworkConnectedRule, appears to mean every status
             // change is reported.
+            _networkConnectionChecker.OnNetworkStausChanged -= NetworkStausChangedHandler;
             _networkConnectionChecker.OnNetworkStausChanged += NetworkStausChangedHandler;
         }
 

@@ -13,7 +13,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
     /// Rule implementation how a system unlock trigger should work
     /// </summary>
     [System.Runtime.Versioning.SupportedOSPlatform("windows")]
-    public class RunWhenSystemUnlockedRule : IPrimaryEventTrigger
+    public class OnSystemUnlockRule : IPrimaryEventTrigger
     {
         private readonly ISecondaryTriggerManager _secondaryTriggerManager;
         private readonly ISchedulerDataAccess _dataAccess;
@@ -22,7 +22,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
         /// <summary>
         /// ILogger instance
         /// </summary>
-        private readonly ILogger Logger = LogManager.GetLogger(typeof(RunWhenSystemUnlockedRule));
+        private readonly ILogger Logger = LogManager.GetLogger(typeof(OnSystemUnlockRule));
 
         /// <summary>
         /// Default constructor
@@ -30,7 +30,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
         /// <param name="schedulerDataAccess"></param>
         /// <param name="secondaryTriggerManager"></param>
         /// <param name="agent"></param>
-        public RunWhenSystemUnlockedRule(ISchedulerDataAccess schedulerDataAccess, ISecondaryTriggerManager secondaryTriggerManager, IAgent agent)
+        public OnSystemUnlockRule(ISchedulerDataAccess schedulerDataAccess, ISecondaryTriggerManager secondaryTriggerManager, IAgent agent)
         {
             _secondaryTriggerManager = secondaryTriggerManager;
             _dataAccess = schedulerDataAccess;

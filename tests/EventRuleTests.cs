@@ -1,0 +1,81 @@
+using System.Diagnostics.Eventing.Reader;
+using System.ServiceProcess;
+using Torritix.Client.Framework.Common;
+using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.Utilities;
+using Xunit;
+
+namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
+{
+    public class EventRuleTests : HostTest
+    {
+        private static SchedulerConfiguration Request(PrimaryTriggerCondition condition) =>
+            new SchedulerConfiguration { PrimaryTriggerCondition = condition, EventSource = "Application", EventId = 1000 };
+
+        public static void SessionChange(SessionChangeReason reason) =>
+            Host.Agent.RaiseEvent("OnUserSessionChange", Host.Agent, new EventManagerArgs(reason), false);
+
+        [Fact]
+        public void LogonRaisesSessionChangeSchedulesAndUnlockRaisesUnlockSchedules()
+        {
+            Assert.True(Host.Register("logon", Request(PrimaryTriggerCondition.OnSessionChange)));
+            Assert.True(Host.Register("unlock", Request(PrimaryTriggerCondition.OnSystemUnlock)));
+            var logon = Host.Listen("logon");
+            var unlock = Host.Listen("unlock");
+
+            SessionChange(SessionChangeReason.SessionLock);
+            Assert.Empty(logon);
+            Assert.Empty(unlock);
+
+            SessionChange(SessionChangeReason.SessionLogon);
+            SessionChange(SessionChangeReason.ConsoleConnect);
+            Assert.Equal(2, logon.Count);
+            Assert.Empty(unlock);
+
+            SessionChange(SessionChangeReason.SessionUnlock);
+            Assert.Equal(2, logon.Count);
+            Assert.Single(unlock);
+            Assert.NotEqual(0, Host.Stored("unlock").LastTriggerTime);
+        }
+
+        [Fact]
+        public void MatchingEventLogRecordRaisesItsSchedule()
+        {
+            Assert.True(Host.Register("record", Request(PrimaryTriggerCondition.RunOnEventTriggered)));
+            var raised = Host.Listen("record");
+
+            EventLogWatcher.WriteRecord("Application", 1000, "an update without the product name");
+            EventLogWatcher.WriteRecord("Application", 1001, "DordeTor update");
+            EventLogWatcher.WriteRecord("System", 1000, "DordeTor update");
+            Assert.Empty(raised);
+
+            EventLogWatcher.WriteRecord("Application", 1000, "DordeTor update");
+            Assert.Single(raised);
+
+            Assert.True(Host.Scheduler.UnRegisterAsync("record").Result);
+            EventLogWatcher.WriteRecord("Application", 1000, "DordeTor update");
+            Assert.Single(raised);
+        }
+
+        [Fact]
+        public void NetworkSchedulesAreRaisedOncePerChange()
+        {
+            Assert.True(Host.Register("connected1", Request(PrimaryTriggerCondition.RunOnNetworkConnected)));
+            Assert.True(Host.Register("connected2", Request(PrimaryTriggerCondition.RunOnNetworkConnected)));
+            Assert.True(Host.Register("anyChange", Request(PrimaryTriggerCondition.RunOnNetworkStatusChange)));
+            var connected1 = Host.Listen("connected1");
+            var connected2 = Host.Listen("connected2");
+            var anyChange = Host.Listen("anyChange");
+            var checker = (NetworkConnectionChecker)Host.Resolve<INetworkConnectionChecker>();
+
+            checker.NetworkAvailabilityChanged(false);
+            Assert.Empty(connected1);
+            Assert.Single(anyChange);
+
+            checker.NetworkAvailabilityChanged(true);
+            Assert.Single(connected1);
+            Assert.Single(connected2);
+            Assert.Equal(2, anyChange.Count);
+        }
+    }
+}
