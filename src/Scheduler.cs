@@ -379,9 +379,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
         /// <returns>The notification task.</returns>
         public Task NotifyAsync(BaseCommand eventMessage)
         {
-            // The returned task is created but never started. A caller that awaits it without
-            // starting it will not complete.
-            return new Task(() => { Logger.Debug($@"NotifyAsync method executed"); });
+            return Task.Run(() => { Logger.Debug($@"NotifyAsync method executed"); });
         }
 
         /// <summary>
@@ -391,8 +389,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
         /// <returns>The notification task.</returns>
         public Task NotifyAsync(MessageResponse eventMessage)
         {
-            // As above, the task is returned unstarted.
-            return new Task(() => { Logger.Debug($@"NotifyAsync method executed"); });
+            return Task.Run(() => { Logger.Debug($@"NotifyAsync method executed"); });
         }
     }
 }
