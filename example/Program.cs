@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Diagnostics.Eventing.Reader;
@@ -23,6 +24,8 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Example
 
         public static void Main()
         {
+            // The plug-in's database is a path relative to the working directory: run in the output folder.
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             var agent = new Agent();
             var centralDataStore = new CentralDataStore();
             agent.Plugins.Add(centralDataStore);

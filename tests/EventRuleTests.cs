@@ -12,7 +12,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
         private static SchedulerConfiguration Request(PrimaryTriggerCondition condition) =>
             new SchedulerConfiguration { PrimaryTriggerCondition = condition, EventSource = "Application", EventId = 1000 };
 
-        public static void SessionChange(SessionChangeReason reason) =>
+        internal static void SessionChange(SessionChangeReason reason) =>
             Host.Agent.RaiseEvent("OnUserSessionChange", Host.Agent, new EventManagerArgs(reason), false);
 
         [Fact]

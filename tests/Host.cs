@@ -32,7 +32,6 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
 
         static Host()
         {
-            Directory.SetCurrentDirectory(Path.Combine(AppContext.BaseDirectory, "run"));
             Agent.Plugins.Add(DataStore);
             Scheduler = new Scheduler(Agent);
             Agent.Plugins.Add(Scheduler);
