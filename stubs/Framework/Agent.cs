@@ -79,13 +79,7 @@ namespace Torritix.Client.Framework.Interfaces
         /// <summary>
         /// Returns the first loaded plug-in that implements the type, or null.
         /// </summary>
-        public object GetPlugin(Type type)
-        {
-            lock (Plugins)
-            {
-                return Plugins.FirstOrDefault(type.IsInstanceOfType);
-            }
-        }
+        public object GetPlugin(Type type) => Plugins.FirstOrDefault(type.IsInstanceOfType);
         #endregion
     }
 }
