@@ -38,6 +38,18 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
         }
 
         [Fact]
+        public void EventNamesDifferingInCaseAreTwoSchedules()
+        {
+            var session = new SchedulerConfiguration { PrimaryTriggerCondition = PrimaryTriggerCondition.OnSessionChange, SecondaryTriggerConditions = [] };
+            Assert.True(Host.Register("Tick", session));
+            Assert.True(Host.Register("tick", session));
+
+            Assert.True(Host.Scheduler.IsScheduledCriteriaAvailableAsync("tick").Result);
+            Assert.True(Host.Scheduler.UnRegisterAsync("tick").Result);
+            Assert.True(Host.Scheduler.IsScheduledCriteriaAvailableAsync("Tick").Result);
+        }
+
+        [Fact]
         public void DeleteAllRemovesEverySchedule()
         {
             Assert.True(Host.Register("reg.first", Interval));

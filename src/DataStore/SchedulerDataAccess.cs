@@ -87,9 +87,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.DataStore
 
                 UnitOfWork.BeginTransaction();
 
-                // The match ignores case, while remove and update-last-time compare exactly, so
-                // names differing only in case are treated as one here but not there.
-                PrimaryTrigger primaryTrigger = UnitOfWork.Repository<PrimaryTrigger>().Read()?.FirstOrDefault(x => x.EventName.Equals(eventName, System.StringComparison.InvariantCultureIgnoreCase));
+                PrimaryTrigger primaryTrigger = UnitOfWork.Repository<PrimaryTrigger>().Read()?.FirstOrDefault(x => x.EventName == eventName);
 
                 if (primaryTrigger != null)
                 {
