@@ -239,6 +239,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
             {
                 // Initialize is called again on every register or update of an event-based
                 // schedule, not only at plugin start.
+                rule.UnSubscribe(eventName);
                 rule.Initialize();
             }
             else
@@ -284,6 +285,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
                         if (rule != null)
                         {
                             rule.UnSubscribe(eventName);
+                            rule.Initialize();
                         }
                     }
                     return removeResult;

@@ -58,6 +58,63 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
         }
 
         [Fact]
+        public void OneRecordRaisesEachScheduleOfItsLogAndIdOnce()
+        {
+            Assert.True(Host.Register("ev1", Request(PrimaryTriggerCondition.RunOnEventTriggered)));
+            Assert.True(Host.Register("ev2", Request(PrimaryTriggerCondition.RunOnEventTriggered)));
+            var system = Request(PrimaryTriggerCondition.RunOnEventTriggered);
+            system.EventSource = "System";
+            Assert.True(Host.Register("ev3", system));
+            var ev1 = Host.Listen("ev1");
+            var ev2 = Host.Listen("ev2");
+            var ev3 = Host.Listen("ev3");
+
+            EventLogWatcher.WriteRecord("Application", 1000, "DordeTor update");
+
+            Assert.Single(ev1);
+            Assert.Single(ev2);
+            Assert.Empty(ev3);
+        }
+
+        [Fact]
+        public void UpdatedEventLogScheduleIsWatchedOnItsNewId()
+        {
+            Assert.True(Host.Register("moved", Request(PrimaryTriggerCondition.RunOnEventTriggered)));
+            var update = Request(PrimaryTriggerCondition.RunOnEventTriggered);
+            update.EventId = 1001;
+            Assert.True(Host.Scheduler.RegisterOrUpdateAsync(update, "moved", 0, true).Result);
+            var raised = Host.Listen("moved");
+
+            EventLogWatcher.WriteRecord("Application", 1000, "DordeTor update");
+            Assert.Empty(raised);
+            EventLogWatcher.WriteRecord("Application", 1001, "DordeTor update");
+            Assert.Single(raised);
+        }
+
+        [Fact]
+        public void UnregisteringOneScheduleKeepsTheOthersOfItsRuleArmed()
+        {
+            Assert.True(Host.Register("s1", Request(PrimaryTriggerCondition.OnSessionChange)));
+            Assert.True(Host.Register("s2", Request(PrimaryTriggerCondition.OnSessionChange)));
+            Assert.True(Host.Register("u1", Request(PrimaryTriggerCondition.OnSystemUnlock)));
+            Assert.True(Host.Register("netc", Request(PrimaryTriggerCondition.RunOnNetworkConnected)));
+            Assert.True(Host.Register("netc2", Request(PrimaryTriggerCondition.RunOnNetworkConnected)));
+            var s2 = Host.Listen("s2");
+            var u1 = Host.Listen("u1");
+            var netc2 = Host.Listen("netc2");
+
+            Assert.True(Host.Scheduler.UnRegisterAsync("s1").Result);
+            Assert.True(Host.Scheduler.UnRegisterAsync("netc").Result);
+            SessionChange(SessionChangeReason.SessionLogon);
+            SessionChange(SessionChangeReason.SessionUnlock);
+            ((NetworkConnectionChecker)Host.Resolve<INetworkConnectionChecker>()).NetworkAvailabilityChanged(true);
+
+            Assert.Single(s2);
+            Assert.Single(u1);
+            Assert.Single(netc2);
+        }
+
+        [Fact]
         public void NetworkSchedulesAreRaisedOncePerChange()
         {
             Assert.True(Host.Register("connected1", Request(PrimaryTriggerCondition.RunOnNetworkConnected)));

@@ -52,7 +52,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
             {
                 // Registration errors are only logged, so a failed Initialize leaves the rule
                 // silently inactive.
-                Logger.Error($"An error occurred while initializing RunOnSessionChangeRule : {ex.Message}");
+                Logger.Error($"An error occurred while initializing OnSessionChangeRule : {ex.Message}");
             }
         }
 
@@ -63,13 +63,12 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
         {
             try
             {
-                // A null handler is passed, so this does not name this rule's own handler, and the
-                // eventName argument is ignored.
-                _agent.UnregisterForEvent("OnUserSessionChange", null);
+                // Only this rule's own handler is removed, and the eventName argument is ignored.
+                _agent.UnregisterForEvent("OnUserSessionChange", SystemEvents_SessionSwitch);
             }
             catch (Exception ex)
             {
-                Logger.Error($"An error occurred while unSubscribing RunOnSessionChangeRule : {ex.Message}");
+                Logger.Error($"An error occurred while unSubscribing OnSessionChangeRule : {ex.Message}");
             }
         }
 

@@ -48,7 +48,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
             }
             catch (Exception ex)
             {
-                Logger.Error($"An error occurred while initializing RunWhenSystemUnlockedRule : {ex.Message}");
+                Logger.Error($"An error occurred while initializing OnSystemUnlockRule : {ex.Message}");
             }
         }
 
@@ -59,12 +59,12 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
         {
             try
             {
-                // A null handler is passed and the eventName argument is ignored.
-                _agent.UnregisterForEvent("OnUserSessionChange", null);
+                // Only this rule's own handler is removed, and the eventName argument is ignored.
+                _agent.UnregisterForEvent("OnUserSessionChange", SystemEvents_SessionSwitch);
             }
             catch (Exception ex)
             {
-                Logger.Error($"An error occurred while initializing RunWhenSystemUnlockedRule : {ex.Message}");
+                Logger.Error($"An error occurred while initializing OnSystemUnlockRule : {ex.Message}");
             }
         }
 

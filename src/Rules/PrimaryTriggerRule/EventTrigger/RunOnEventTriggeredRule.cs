@@ -69,13 +69,13 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
                     {
                         EventLogWatcher watcher = new EventLogWatcher(new EventLogQuery(trigger.EventSource, PathType.LogName,
                              string.Format("*[System/EventID={0}]", trigger.EventId)));
-                        watcher.EventRecordWritten += Watcher_EventRecordWritten;
-                        // Enabling starts delivery on a background thread, so the handler can run
-                        // at the same time as UnSubscribe.
-                        watcher.Enabled = true;
-                        // The handler is attached before the watcher is stored; if TryAdd fails,
-                        // that watcher keeps running without a dictionary entry.
-                        eventWatchers.TryAdd(trigger.EventName, watcher);
+                        if (eventWatchers.TryAdd(trigger.EventName, watcher))
+                        {
+                            watcher.EventRecordWritten += Watcher_EventRecordWritten;
+                            // Enabling starts delivery on a background thread, so the handler can run
+                            // at the same time as UnSubscribe.
+                            watcher.Enabled = true;
+                        }
                     }
                 }
             }
@@ -158,7 +158,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
                             // ID match, so those checks run even for triggers with another event
                             // ID.
                             bool isSecondaryTriggerEval = _secondaryTriggerManager.SecondaryTriggerExecution(trigger);
-                            if (isSecondaryTriggerEval && trigger.EventId == e.EventRecord.Id)
+                            if (isSecondaryTriggerEval && trigger.EventId == e.EventRecord.Id && eventWatchers.TryGetValue(trigger.EventName, out var watcher) && watcher == sender)
                             {
                                 // The last trigger time is recorded before raising the event, so
                                 // it is set even if the plugin later fails.
