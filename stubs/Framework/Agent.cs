@@ -59,17 +59,13 @@ namespace Torritix.Client.Framework.Interfaces
         }
 
         /// <summary>
-        /// Removes a handler from an event name; a null handler removes all of that name's handlers.
+        /// Removes a handler from an event name.
         /// </summary>
         public void UnregisterForEvent(string eventName, EventHandler<EventManagerArgs> handler)
         {
             lock (_handlers)
             {
-                if (handler is null)
-                {
-                    _handlers.Remove(eventName);
-                }
-                else if (_handlers.TryGetValue(eventName, out var list))
+                if (_handlers.TryGetValue(eventName, out var list))
                 {
                     list.Remove(handler);
                 }
