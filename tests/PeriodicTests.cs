@@ -18,7 +18,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
             DayOfWeek = DayOfWeek.Wednesday,
             DayOfMonth = 31,
             LowerRandomNumberInDay = 2,
-            UpperRandomNumberInDay = 3
+            UpperRandomNumberInDay = 2
         };
 
         private static DateTime Next(string eventName) => Host.Stored(eventName).NextTriggerTime.ConvertToSystemDateTimeFromUnixTimeStamp();

@@ -44,10 +44,9 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Per
                 var nextTrigger = _dataAccess.GetScheduleTriggerCriteria().FirstOrDefault(x => x.EventName == eventName);
                 if (nextTrigger != null)
                 {
-                    // GetInt32 excludes the upper bound, so a stored range of 2 to 5 yields 2, 3
-                    // or 4 days; equal bounds throw and are caught below, leaving the stored time
-                    // unchanged.
-                    int dayInterval = RandomNumberGenerator.GetInt32((int)nextTrigger.LowerRandomNumberInDay, (int)nextTrigger.UpperRandomNumberInDay);
+                    // GetInt32 excludes its upper bound, so one is added: a stored range of 2 to 5
+                    // yields 2, 3, 4 or 5 days, and equal bounds give that number of days.
+                    int dayInterval = RandomNumberGenerator.GetInt32((int)nextTrigger.LowerRandomNumberInDay, (int)nextTrigger.UpperRandomNumberInDay + 1);
                     if (registerRequest is not null)
                     {
                         // A new registration counts the interval from now, keeping the current
