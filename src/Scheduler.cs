@@ -37,6 +37,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
 
         private readonly Logger.ILogger Logger = LogManager.GetLogger(typeof(Scheduler));
         private readonly IAgent _agent;
+        private RegisteredWaitHandle _scanWaitHandle;
 
         public Scheduler(IAgent agent)
         {
@@ -89,7 +90,8 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
                     // minutes: a value of 5 gives 5 * 60 * 1000 = 300000 ms. A missing or
                     // non-numeric setting throws here and is caught below, leaving no periodic
                     // scan.
-                    _ = ThreadPool.RegisterWaitForSingleObject(new AutoResetEvent(false), new WaitOrTimerCallback(ScanForTrigger), null, Convert.ToInt32(schedulerIntervalInMinutes) * 60 * 1000, false);
+                    // A scan left by an earlier start is ended, so only one runs.
+                    Interlocked.Exchange(ref _scanWaitHandle, ThreadPool.RegisterWaitForSingleObject(new AutoResetEvent(false), new WaitOrTimerCallback(ScanForTrigger), null, Convert.ToInt32(schedulerIntervalInMinutes) * 60 * 1000, false))?.Unregister(null);
                 }
                 catch (Exception ex)
                 {
@@ -108,6 +110,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
                 Logger.Debug($@"Stopping scheduler plugin");
                 try
                 {
+                    Interlocked.Exchange(ref _scanWaitHandle, null)?.Unregister(null);
                     var schedulerDataAccess = SchedulerServiceContainer.ServiceProvider.GetService<ISchedulerDataAccess>();
                     foreach (var item in schedulerDataAccess.GetScheduleTriggerCriteria())
                     {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Reflection;
 using System.ServiceProcess;
 using System.Threading;
 using Torritix.DordeTor.Client.DomainModel;
@@ -40,6 +41,38 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
 
             Host.Scheduler.OnStartPlugin();
             Assert.True(LogonUntil(raised, true));
+        }
+
+        private static RegisteredWaitHandle Scan =>
+            (RegisteredWaitHandle)typeof(Scheduler).GetField("_scanWaitHandle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Host.Scheduler);
+
+        /// <summary>
+        /// Waits, for at most ten seconds, until the periodic scan is another than the previous one, and returns it.
+        /// </summary>
+        private static RegisteredWaitHandle ScanAfter(RegisteredWaitHandle previous)
+        {
+            var watch = Stopwatch.StartNew();
+            while (Scan == previous && watch.Elapsed.TotalSeconds < 10)
+            {
+                Thread.Sleep(50);
+            }
+            return Scan;
+        }
+
+        [Fact]
+        public void StartAgainAndStopEndThePreviousScan()
+        {
+            var before = Scan;
+            Host.Scheduler.OnStartPlugin();
+            var first = ScanAfter(before);
+            Host.Scheduler.OnStartPlugin();
+            var second = ScanAfter(first);
+            Host.Scheduler.OnStopPlugin();
+            Assert.Null(ScanAfter(second));
+
+            // Unregister answers false for a scan that has already been ended.
+            Assert.False(first.Unregister(null));
+            Assert.False(second.Unregister(null));
         }
 
         [Fact]
