@@ -274,7 +274,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.DataStore
             {
                 Logger.Error($"Exception occured in UpdateNextTriggerTime: {ex.Message}");
                 UnitOfWork.RollbackTransaction();
-                return isNextTriggerModified;
+                return false;
             }
         }
     }
