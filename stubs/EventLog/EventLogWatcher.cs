@@ -1,5 +1,6 @@
 // Stand-in for the Windows event log reader (System.Diagnostics.Eventing.Reader), which throws off Windows:
-// records written with EventLogWatcher.WriteRecord reach the enabled watchers whose log name and event id match.
+// records written with EventLogWatcher.WriteRecord reach the enabled watchers whose log name and event id match;
+// enabling a watcher on a log that does not exist throws, as the real reader does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,6 +81,11 @@ namespace System.Diagnostics.Eventing.Reader
     public class EventLogWatcher : IDisposable
     {
         private static readonly List<EventLogWatcher> EnabledWatchers = new List<EventLogWatcher>();
+
+        /// <summary>
+        /// The logs that exist: the standard ones and every log a record was written to.
+        /// </summary>
+        private static readonly HashSet<string> Logs = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "Application", "System", "Security", "Setup" };
         private readonly EventLogQuery _query;
 
         public EventLogWatcher(EventLogQuery eventQuery)
@@ -105,6 +111,10 @@ namespace System.Diagnostics.Eventing.Reader
             {
                 lock (EnabledWatchers)
                 {
+                    if (value && !Logs.Contains(_query.Path))
+                    {
+                        throw new InvalidOperationException($"The event log {_query.Path} does not exist.");
+                    }
                     EnabledWatchers.Remove(this);
                     if (value)
                     {
@@ -120,13 +130,14 @@ namespace System.Diagnostics.Eventing.Reader
         }
 
         /// <summary>
-        /// Writes a record to a log, with the message as its first property.
+        /// Writes a record to a log, creating the log, with the message as its first property.
         /// </summary>
         public static void WriteRecord(string logName, int eventId, string message)
         {
             EventLogWatcher[] watchers;
             lock (EnabledWatchers)
             {
+                Logs.Add(logName);
                 watchers = EnabledWatchers.Where(x => string.Equals(x._query.Path, logName, StringComparison.OrdinalIgnoreCase) && x._query.EventId == eventId).ToArray();
             }
             var args = new EventRecordWrittenEventArgs(new EventRecord(eventId, message));
