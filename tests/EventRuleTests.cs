@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using System.Diagnostics.Eventing.Reader;
+using System.Linq;
 using System.ServiceProcess;
 using Torritix.Client.Framework.Common;
 using Torritix.DordeTor.Client.DomainModel;
+using Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.EventTrigger;
 using Torritix.DordeTor.Client.Utilities;
 using Xunit;
 
@@ -74,6 +77,24 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Tests
             Assert.Single(ev1);
             Assert.Single(ev2);
             Assert.Empty(ev3);
+        }
+
+        [Fact]
+        public void ALogThatCannotBeWatchedLeavesTheOtherEventLogSchedulesArmed()
+        {
+            var missing = Request(PrimaryTriggerCondition.RunOnEventTriggered);
+            missing.EventSource = "NoSuchLog";
+            Assert.True(Host.Register("missing", missing));
+            Assert.True(Host.Register("record", Request(PrimaryTriggerCondition.RunOnEventTriggered)));
+            var raised = Host.Listen("record");
+
+            // One call arms every stored schedule of the rule that can be watched.
+            var rule = Host.Resolve<IEnumerable<IPrimaryEventTrigger>>().OfType<RunOnEventTriggeredRule>().Single();
+            rule.UnSubscribe(null);
+            rule.Initialize();
+
+            EventLogWatcher.WriteRecord("Application", 1000, "DordeTor update");
+            Assert.Single(raised);
         }
 
         [Fact]

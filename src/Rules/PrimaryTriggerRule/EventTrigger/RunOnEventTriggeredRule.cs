@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Versioning;
 using Torritix.Client.Framework.Common;
@@ -74,15 +75,26 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
                             watcher.EventRecordWritten += Watcher_EventRecordWritten;
                             // Enabling starts delivery on a background thread, so the handler can run
                             // at the same time as UnSubscribe.
-                            watcher.Enabled = true;
+                            try
+                            {
+                                watcher.Enabled = true;
+                            }
+                            catch (Exception ex)
+                            {
+                                // A log or query that cannot be watched leaves only this trigger
+                                // without a watcher; it is released, so the next call tries again.
+                                eventWatchers.TryRemove(new KeyValuePair<string, EventLogWatcher>(trigger.EventName, watcher));
+                                watcher.Dispose();
+                                this.Logger.Error("An error occurred while subscribing to the system log event of " + trigger.EventName + " : " + ex.Message);
+                            }
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                // One bad log name or query aborts the loop, so later triggers are left without
-                // watchers until the next call.
+                // A failed read of the stored triggers leaves them all without watchers until the
+                // next call.
                 this.Logger.Error("An error occurred while subscribing to the system log event : " + ex.Message);
             }
         }
