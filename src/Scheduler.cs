@@ -71,7 +71,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
                         // plus the suffix "Rule". For example, a condition of X selects the
                         // registered class named XRule. Renaming a rule class silently stops its
                         // schedules from being picked up.
-                        var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryEventTrigger)).FirstOrDefault(x => x.GetType().Name == $"{item.PrimaryTriggercondition}{"Rule"}") as IPrimaryEventTrigger;
+                        var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryEventTrigger)).FirstOrDefault(x => x.GetType().Name == $"{item.PrimaryTriggercondition}Rule") as IPrimaryEventTrigger;
                         if (rule != null)
                         {
                             // Each rule initializes on its own task, so a slow or failing rule
@@ -116,7 +116,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
                     {
                         // Unsubscribing happens on a background task, so plugin stop does not wait
                         // for the rules to detach.
-                        var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryEventTrigger)).FirstOrDefault(x => x.GetType().Name == $"{item.PrimaryTriggercondition}{"Rule"}") as IPrimaryEventTrigger;
+                        var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryEventTrigger)).FirstOrDefault(x => x.GetType().Name == $"{item.PrimaryTriggercondition}Rule") as IPrimaryEventTrigger;
                         if (rule != null)
                         {
                             rule.UnSubscribe(item.EventName);
@@ -237,7 +237,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
             var schedulerDataAccess = SchedulerServiceContainer.ServiceProvider.GetService<ISchedulerDataAccess>();
             // Event-based rules take precedence. The periodic rule set is only searched when no
             // event rule has the matching name.
-            var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryEventTrigger)).FirstOrDefault(x => x.GetType().Name == $"{registerRequest.PrimaryTriggerCondition.ToString()}{"Rule"}") as IPrimaryEventTrigger;
+            var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryEventTrigger)).FirstOrDefault(x => x.GetType().Name == $"{registerRequest.PrimaryTriggerCondition}Rule") as IPrimaryEventTrigger;
             if (rule != null)
             {
                 // Initialize is called again on every register or update of an event-based
@@ -247,7 +247,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
             }
             else
             {
-                var primaryPeriodicRule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryPeriodicTrigger)).FirstOrDefault(x => x.GetType().Name == $"{registerRequest.PrimaryTriggerCondition.ToString()}{"Rule"}") as IPrimaryPeriodicTrigger;
+                var primaryPeriodicRule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryPeriodicTrigger)).FirstOrDefault(x => x.GetType().Name == $"{registerRequest.PrimaryTriggerCondition}Rule") as IPrimaryPeriodicTrigger;
                 if (primaryPeriodicRule != null)
                 {
                     var nextTriggerTime = schedulerDataAccess.GetScheduleTriggerCriteria().FirstOrDefault(x => x.EventName == eventName)?.NextTriggerTime;
@@ -284,7 +284,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
 
                     if (removeResult && trigger != null)
                     {
-                        var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryEventTrigger)).FirstOrDefault(x => x.GetType().Name == $"{trigger.PrimaryTriggercondition}{"Rule"}") as IPrimaryEventTrigger;
+                        var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryEventTrigger)).FirstOrDefault(x => x.GetType().Name == $"{trigger.PrimaryTriggercondition}Rule") as IPrimaryEventTrigger;
                         if (rule != null)
                         {
                             rule.UnSubscribe(eventName);
@@ -353,7 +353,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
                 {
                     // Event-based schedules find no periodic rule here, so result stays false and
                     // they are never raised by the scan.
-                    var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryPeriodicTrigger)).FirstOrDefault(x => x.GetType().Name == $"{item.PrimaryTriggercondition}{"Rule"}") as IPrimaryPeriodicTrigger;
+                    var rule = SchedulerServiceContainer.ServiceProvider.GetServices(typeof(IPrimaryPeriodicTrigger)).FirstOrDefault(x => x.GetType().Name == $"{item.PrimaryTriggercondition}Rule") as IPrimaryPeriodicTrigger;
                     bool result = false;
                     if (rule != null)
                     {

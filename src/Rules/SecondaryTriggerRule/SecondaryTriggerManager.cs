@@ -52,7 +52,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.SecondaryTriggerRule
                 }
                 foreach (var secondaryTrigger in primaryTrigger.SecondaryTrigger)
                 {
-                    var rule = _secondaryTriggers.FirstOrDefault(x => x.GetType().Name == $"{secondaryTrigger.SecondaryTriggercondition}{"Rule"}");
+                    var rule = _secondaryTriggers.FirstOrDefault(x => x.GetType().Name == $"{secondaryTrigger.SecondaryTriggercondition}Rule");
                     if (rule == null || !rule.Execute(secondaryTrigger))
                     {
                         Logger.Info($"Secondary condition {secondaryTrigger.SecondaryTriggercondition} of {primaryTrigger.EventName} did not pass");
