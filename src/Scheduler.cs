@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 namespace Torritix.DordeTor.Client.Plugin.Scheduler
 {
     [SupportedOSPlatform("windows")]
-    [Plugin("{07102f67-1231-47ea-81d1-e954ae73a8f9}", "Scheduler Plugin", Version = PluginVersion)]
+    [Plugin(PluginId, PluginName, Version = PluginVersion)]
     [Descriptor(Description = PluginDescription)]
     [Publisher(Name = PublisherCompany, Website = PublisherWebsite, Support = PublisherSupport)]
     [PublishedInterface(typeof(IScheduler))]
