@@ -59,18 +59,18 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Per
                         // count wraps into next week, e.g. Tuesday (2) from Thursday (4) gives -2,
                         // so 5 days ahead.
                         int diff = registerRequest.DayOfWeek - DateTime.Now.DayOfWeek;
-                        DateTime nextNDete;
+                        DateTime nextDate;
                         if (diff >= 0)
                         {
                             // A difference of zero means today, even when the chosen time has
                             // already passed.
-                            nextNDete = DateTime.Now.AddDays(diff);
+                            nextDate = DateTime.Now.AddDays(diff);
                         }
                         else
                         {
-                            nextNDete = DateTime.Now.AddDays(7 + diff);
+                            nextDate = DateTime.Now.AddDays(7 + diff);
                         }
-                        nextTrigger.NextTriggerTime = new DateTime(nextNDete.Year, nextNDete.Month, nextNDete.Day, registerRequest.TimeOfTheDay.Hour,
+                        nextTrigger.NextTriggerTime = new DateTime(nextDate.Year, nextDate.Month, nextDate.Day, registerRequest.TimeOfTheDay.Hour,
                             registerRequest.TimeOfTheDay.Minute, registerRequest.TimeOfTheDay.Second).ToUnixTimeStamp();
                     }
                     else if (nextTrigger.NextTriggerTime != 0)

@@ -49,18 +49,18 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Per
                         // Same wrap as the random week rule, but the day and time come from the
                         // request, e.g. Monday (1) from Wednesday (3) gives -2, so 5 days ahead.
                         int diff = (int)registerRequest.DayOfWeek - (int)DateTime.Now.DayOfWeek;
-                        DateTime nextNDete;
+                        DateTime nextDate;
                         if (diff >= 0)
                         {
                             // A difference of zero keeps today even if the time of day is already
                             // past, so the first run can be due at once.
-                            nextNDete = DateTime.Now.AddDays(diff);
+                            nextDate = DateTime.Now.AddDays(diff);
                         }
                         else
                         {
-                            nextNDete = DateTime.Now.AddDays(7 + diff);
+                            nextDate = DateTime.Now.AddDays(7 + diff);
                         }
-                        nextTrigger.NextTriggerTime = new DateTime(nextNDete.Year, nextNDete.Month, nextNDete.Day, registerRequest.TimeOfTheDay.Hour,
+                        nextTrigger.NextTriggerTime = new DateTime(nextDate.Year, nextDate.Month, nextDate.Day, registerRequest.TimeOfTheDay.Hour,
                             registerRequest.TimeOfTheDay.Minute, registerRequest.TimeOfTheDay.Second).ToUnixTimeStamp();
                     }
                     else if (nextTrigger.NextTriggerTime != 0)
