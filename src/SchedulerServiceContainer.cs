@@ -156,7 +156,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
                     _serviceRegistryCollections.AddSingleton<ISecondaryTrigger, RunWhenSystemAcceptsNotificationRule>();
                     _serviceRegistryCollections.AddSingleton<ISecondaryTrigger, RunOnNetworkStatusConnectedRule>();
 
-                    _serviceRegistryCollections.AddSingleton<Rules.SecondaryTriggerRule.ISecondaryTriggerManager, SecondaryTriggerManager>();
+                    _serviceRegistryCollections.AddSingleton<ISecondaryTriggerManager, SecondaryTriggerManager>();
 
                     _serviceRegistryCollections.AddSingleton<INetworkConnectionChecker, NetworkConnectionChecker>();
 

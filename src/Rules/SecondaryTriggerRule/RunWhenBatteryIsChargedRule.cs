@@ -1,3 +1,4 @@
+using Torritix.Client.Framework.Interfaces;
 using Torritix.DordeTor.Client.AgentContracts;
 using Torritix.DordeTor.Client.Logger;
 using Torritix.DordeTor.Client.Plugin.Scheduler.DataStore;
@@ -23,7 +24,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.SecondaryTriggerRule
         /// <summary>
         /// Field for agent like core, BE plugin, FE plugin
         /// </summary>
-        private readonly Torritix.Client.Framework.Interfaces.IAgent _agent;
+        private readonly IAgent _agent;
         /// <summary>
         /// Field for PluginResolver
         /// </summary>
@@ -33,7 +34,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.SecondaryTriggerRule
         /// </summary>
         /// <param name="agent"></param>
         /// <param name="pluginResolver"></param>
-        public RunWhenBatteryIsChargedRule(Torritix.Client.Framework.Interfaces.IAgent agent, IPluginResolver pluginResolver)
+        public RunWhenBatteryIsChargedRule(IAgent agent, IPluginResolver pluginResolver)
         {
             _agent = agent;
             _pluginResolver = pluginResolver;
@@ -50,7 +51,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.SecondaryTriggerRule
 
                 // The cast yields null if the plugin is missing or of another type; the next call
                 // then throws and the catch returns false.
-                ICentralDataStore internalPluginObject = _pluginResolver.GetInternalPlugin(_agent, typeof(ICentralDataStore)) as AgentContracts.ICentralDataStore;
+                ICentralDataStore internalPluginObject = _pluginResolver.GetInternalPlugin(_agent, typeof(ICentralDataStore)) as ICentralDataStore;
 
                 // Blocks the calling thread until the async device lookup finishes;
                 // ConfigureAwait(false) keeps the continuation off the caller's context.

@@ -46,7 +46,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Per
                 {
                     // GetInt32 excludes its upper bound, so one is added: a stored range of 2 to 5
                     // yields 2, 3, 4 or 5 days, and equal bounds give that number of days.
-                    int dayInterval = RandomNumberGenerator.GetInt32((int)nextTrigger.LowerRandomNumberInDay, (int)nextTrigger.UpperRandomNumberInDay + 1);
+                    int dayInterval = RandomNumberGenerator.GetInt32(nextTrigger.LowerRandomNumberInDay, nextTrigger.UpperRandomNumberInDay + 1);
                     if (registerRequest is not null)
                     {
                         // A new registration counts the interval from now, keeping the current

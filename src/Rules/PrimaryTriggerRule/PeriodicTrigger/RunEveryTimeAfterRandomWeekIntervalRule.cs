@@ -51,7 +51,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Per
                         var day = RandomNumberGenerator.GetInt32(0, 6);
                         var hour = RandomNumberGenerator.GetInt32(9, 22);
                         var min = RandomNumberGenerator.GetInt32(1, 59);
-                        registerRequest.DayOfWeek = (DayOfWeek)Enum.ToObject(typeof(DayOfWeek), day);
+                        registerRequest.DayOfWeek = (DayOfWeek)day;
                         // The random day and time are written back onto the request object, so the
                         // caller sees the chosen slot.
                         registerRequest.TimeOfTheDay = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, hour, min, 00);
