@@ -167,7 +167,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
         /// </returns>
         public AgentPluginInfo GetAgentPluginInfo()
         {
-            var pluginInfo = new AgentPluginInfo()
+            return new AgentPluginInfo()
             {
                 PluginName = PluginName,
                 PluginGuid = new Guid(PluginId),
@@ -175,7 +175,6 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
                 PluginDescription = PluginDescription,
                 PluginApiVersion = PluginVersion,
             };
-            return pluginInfo;
         }
 
         /// <summary>

@@ -50,12 +50,8 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.DataStore
             {
                 Logger.Debug("Get ScheduleTriggerCriteria");
                 UnitOfWork.BeginTransaction();
-                List<PrimaryTrigger> PrimaryTriggers = UnitOfWork.Repository<PrimaryTrigger>().Read()?.ToList();
+                DBTriggers = UnitOfWork.Repository<PrimaryTrigger>().Read()?.ToList();
                 UnitOfWork.CommitTransaction();
-                if (PrimaryTriggers != null)
-                {
-                    DBTriggers = PrimaryTriggers;
-                }
             }
             catch (Exception ex)
             {
@@ -112,7 +108,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.DataStore
                     primaryTrigger.EventSource = registerRequest.EventSource;
                     primaryTrigger.EventId = registerRequest.EventId;
                     primaryTrigger.ExpiryHours = expiryHours;
-                    primaryTrigger.ModifiedTime = DateTime.Now.ToUnixTimeStamp(); ;
+                    primaryTrigger.ModifiedTime = DateTime.Now.ToUnixTimeStamp();
                     primaryTrigger.LowerRandomNumberInDay = registerRequest.LowerRandomNumberInDay;
                     primaryTrigger.UpperRandomNumberInDay = registerRequest.UpperRandomNumberInDay;
                     primaryTrigger.DayOfWeek = registerRequest.DayOfWeek.ToString();

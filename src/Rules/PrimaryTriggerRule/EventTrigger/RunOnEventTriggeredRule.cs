@@ -117,7 +117,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
                         this.Logger.Debug("Unsubscribing Event : " + item.Key);
                         // Removing while enumerating is allowed on a ConcurrentDictionary and does
                         // not throw.
-                        eventWatchers.TryRemove(item.Key.ToString(), out var eventLogWatcher);
+                        eventWatchers.TryRemove(item.Key, out _);
                         item.Value.EventRecordWritten -= Watcher_EventRecordWritten;
                         item.Value.Enabled = false;
                         item.Value.Dispose();
@@ -128,7 +128,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.PrimaryTriggerRule.Eve
             {
                 // Unsubscribe specific event
                 this.Logger.Debug("Unsubscribing Event : " + eventName);
-                eventWatchers.TryRemove(eventName, out var eventLogWatcher);
+                eventWatchers.TryRemove(eventName, out _);
                 // The handler is detached before disabling and disposing, so no further events
                 // reach the rule.
                 watcher.EventRecordWritten -= Watcher_EventRecordWritten;
