@@ -131,7 +131,7 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler
         }
         #endregion
 
-        #region ISchedulerPlugin Implementation
+        #region IScheduler Implementation
         /// <summary>
         /// Method to validate event.
         /// </summary>

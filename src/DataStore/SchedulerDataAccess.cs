@@ -123,16 +123,16 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.DataStore
                 {
                     // A new row starts with LastTriggerTime and NextTriggerTime at 0 since they
                     // are not set here.
-                    PrimaryTrigger newTriggerType = new PrimaryTrigger() { EventName = eventName, PrimaryTriggercondition = registerRequest.PrimaryTriggerCondition.ToString(), TimeIntervalInMinutes = registerRequest.TimeIntervalInMinutes, TimeOfTheDay = registerRequest.TimeOfTheDay.ToUnixTimeStamp(), EventSource = registerRequest.EventSource, EventId = registerRequest.EventId, ExpiryHours = expiryHours, ModifiedTime = DateTime.Now.ToUnixTimeStamp(), LowerRandomNumberInDay = registerRequest.LowerRandomNumberInDay, UpperRandomNumberInDay = registerRequest.UpperRandomNumberInDay, DayOfWeek = registerRequest.DayOfWeek.ToString(), DayOfMonth = registerRequest.DayOfMonth, };
+                    PrimaryTrigger newTrigger = new PrimaryTrigger() { EventName = eventName, PrimaryTriggercondition = registerRequest.PrimaryTriggerCondition.ToString(), TimeIntervalInMinutes = registerRequest.TimeIntervalInMinutes, TimeOfTheDay = registerRequest.TimeOfTheDay.ToUnixTimeStamp(), EventSource = registerRequest.EventSource, EventId = registerRequest.EventId, ExpiryHours = expiryHours, ModifiedTime = DateTime.Now.ToUnixTimeStamp(), LowerRandomNumberInDay = registerRequest.LowerRandomNumberInDay, UpperRandomNumberInDay = registerRequest.UpperRandomNumberInDay, DayOfWeek = registerRequest.DayOfWeek.ToString(), DayOfMonth = registerRequest.DayOfMonth, };
                     if (registerRequest.SecondaryTriggerConditions != null)
                     {
-                        newTriggerType.SecondaryTrigger = [];
+                        newTrigger.SecondaryTrigger = [];
                         foreach (var ele in registerRequest.SecondaryTriggerConditions)
                         {
-                            newTriggerType.SecondaryTrigger.Add(new SecondaryTrigger() { SecondaryTriggercondition = ele.ToString(), PrimaryTrigger = newTriggerType, DiskSpace = registerRequest.DiskSpace, });
+                            newTrigger.SecondaryTrigger.Add(new SecondaryTrigger() { SecondaryTriggercondition = ele.ToString(), PrimaryTrigger = newTrigger, DiskSpace = registerRequest.DiskSpace, });
                         }
                     }
-                    UnitOfWork.Repository<PrimaryTrigger>().Create(newTriggerType);
+                    UnitOfWork.Repository<PrimaryTrigger>().Create(newTrigger);
                 }
 
                 UnitOfWork.CommitTransaction();

@@ -56,9 +56,9 @@ namespace Torritix.DordeTor.Client.Plugin.Scheduler.Rules.SecondaryTriggerRule
                     return true;
                 }
             }
-            catch (Exception en)
+            catch (Exception ex)
             {
-                Logger.Info($"Error occured while running RunOnNetworkStatusConnected secondary Rule : {en}");
+                Logger.Info($"Error occured while running RunOnNetworkStatusConnected secondary Rule : {ex}");
             }
             // Reached both when the status is not UP and after an exception.
             return false;
